@@ -1,0 +1,599 @@
+using System;
+using System.Runtime.InteropServices;
+using System.ServiceModel;
+
+namespace KBpGapprBD
+{
+    /// <summary>
+    /// AutoDual exposes the whole class to late-bound and early-bound COM clients, so the public
+    /// members and their order form part of the COM contract.
+    /// </summary>
+    [ComVisible(true)]
+    [ClassInterface(ClassInterfaceType.AutoDual)]
+    [Guid("F9CBC615-D3E9-4514-9E06-7D97D51F4E1A")]
+    [ProgId("KBpGapprBD.KBpGappr")]
+    public class KBpGappr : IKBpGappr, Midas.IAppServer, IDisposable
+
+    {
+        /// <summary>
+        /// Null until Set_Appserver runs; any call made before then throws, and the error is
+        /// reported as a COMException.
+        /// </summary>
+        private KBpGapprBD.ServiceReference.IKBpGapprWCF com;
+
+
+        object g_data_in;
+
+        object g_data_out;
+
+        string g_Txterror;
+
+        string g_valueA;
+
+        string g_valueB;
+
+        /// <summary>
+        /// Appended to the exception type name in the COM error when a call is not retried; the
+        /// exact wording reaches the desktop application unchanged.
+        /// </summary>
+        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+
+        public KBpGappr()
+
+        {
+        }
+
+        /// <summary>
+        /// Reconnects and logs in again before a retried call. It is used by the communication and
+        /// timeout handlers, which retry exactly once; a second failure escapes that handler
+        /// unwrapped.
+        /// </summary>
+        void InicializaServer()
+        {
+            // Rebuilds the channel from the last values stored by Set_Appserver, so Set_Appserver
+            // must have run at least once before any retry path is reached.
+            this.Set_Appserver(g_valueA,g_valueB);
+            // Logs in again with the input saved by the last ProgramLogin call, because a new
+            // channel starts a new session on a session-required contract. ProgramLogin itself
+            // overwrites g_data_out and g_Txterror here.
+            int resp = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
+            // A result of 1 is treated as a failed login and surfaced with the server's error
+            // text. Any other value, including the 0 that ProgramLogin returns after a
+            // communication or timeout failure, lets the caller go on to retry.
+            if (resp == 1) { throw new COMException(g_Txterror); }
+        }
+
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            // Kept so InicializaServer can rebuild the channel after a failure without the caller
+            // supplying them again.
+            g_valueA = valueA;
+            g_valueB = valueB;
+            // Replaces the channel reference without closing the previous one. Every later call,
+            // including retries, goes through this field.
+            com = new KactusDiscovery.ServiceWrapper<KBpGapprBD.ServiceReference.IKBpGapprWCF>(valueA, valueB).Channel;
+        }
+
+        /// <summary>
+        /// Not subscribed to any channel event in this class.
+        /// </summary>
+        private void OnChannelFaulted(object sender, EventArgs e)
+        {
+        }
+
+        #region METODOS GENERALES
+
+        /// <summary>
+        /// Server faults are passed on with their own message. Other unexpected errors carry the
+        /// exception type name in front of the message.
+        /// </summary>
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            try
+            {
+                object response = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                // A null reply is turned into DBNull so the COM caller gets a variant it can test
+                // for null.
+                return response == null ? DBNull.Value : response;
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException)
+            {
+                // On a lost connection the update is resent after logging in again. If the first
+                // attempt reached the server before failing, the delta may be applied twice.
+                InicializaServer();
+                object response = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return response == null ? DBNull.Value : response;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                object response = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return response == null ? DBNull.Value : response;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
+        {
+            // Null text and DBNull parameters are normalised to empty strings before they are
+            // wrapped for the service.
+            if (CommandText == null) CommandText = "";
+            if (Params is DBNull) Params = "";
+
+            object[] parametrosAPasar;
+            // The service takes an array. A single value, including the empty string that replaced
+            // DBNull, is wrapped as one element; for example, 5 becomes { 5 }.
+            if (Params is object[] && Params is DBNull == false)
+            {
+                parametrosAPasar = (object[])Params;
+            }
+            else
+            {
+                parametrosAPasar = new object[1];
+                parametrosAPasar[0] = Params;
+            }
+
+            try
+            {
+                object response = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametrosAPasar, ref OwnerData);
+                // Params is always reset to an empty string after a successful call. Values the
+                // service returns through the ref array are not copied back to the caller.
+                Params = "";
+                return response;
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                object response = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametrosAPasar, ref OwnerData);
+                Params = "";
+                return response;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                object response = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametrosAPasar, ref OwnerData);
+                Params = "";
+                return response;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+            object[] p;
+            // Anything that is not DBNull must already be an array. DBNull is sent as a single
+            // empty-string element.
+            if (Data is DBNull == false) { p = (object[])Data; }
+            else { p = new object[1]; p[0] = ""; }
+
+            try
+            {
+                return this.com.AS_DataRequest(ProviderName, p);
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                return this.com.AS_DataRequest(ProviderName, p);
+            }
+            catch (TimeoutException timeEx)
+            {
+                throw new COMException(timeEx.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_GetProviderNames()
+        {
+            try
+            {
+                return this.com.AS_GetProviderNames();
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                return this.com.AS_GetProviderNames();
+            }
+            catch (TimeoutException timeEx)
+            {
+                throw new COMException(timeEx.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try
+            {
+                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (TimeoutException timeEx)
+            {
+                throw new COMException(timeEx.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try
+            {
+                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (TimeoutException timeEx)
+            {
+                throw new COMException(timeEx.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            try
+            {
+                this.com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException commEx)
+            {
+                throw new COMException(commEx.Message);
+            }
+            catch (TimeoutException timeEx)
+            {
+                throw new COMException(timeEx.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+
+        }
+
+        #endregion
+
+        #region METODOS ESPECIFICOS
+
+
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            try
+            {
+                // Stored before the cast, so even input that fails the cast becomes the input
+                // replayed by InicializaServer on reconnect.
+                g_data_in = p_data_in;
+                // The caller must pass an array; anything else throws InvalidCastException, which
+                // is reported as a COMException.
+                object[] pDataIN = (object[])p_data_in;
+                object[] pDataOUT;
+                int result = this.com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                p_data_out = pDataOUT;
+                return result;
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException commEx)
+            {
+                // Communication and timeout failures do not throw here. They return 0 with the
+                // exception text, which InicializaServer reads as success, because it only rejects
+                // 1.
+                p_data_out = 0;
+                p_txtError = commEx.Message;
+                return 0;
+            }
+            catch (TimeoutException timeEx)
+            {
+                p_data_out = 0;
+                p_txtError = timeEx.Message;
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.Message);
+            }
+        }
+
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+            object[] param;
+            // DBNull is sent as a single empty-string element. Any other value must be an array or
+            // the cast throws before the try block.
+            if (pDataIN is DBNull) { param = new object[1]; param[0] = ""; }
+            else { param = (object[])pDataIN; }
+
+            try
+            {
+                object[] pResult;
+                int result = this.com.Generic(param, out pResult);
+                pDataOUT = pResult;
+                return result;
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException commEx)
+            {
+                throw new COMException(commEx.GetType().FullName + Message);
+            }
+            catch (TimeoutException timeEx)
+            {
+                throw new COMException(timeEx.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public DateTime BuscarFechaServidor()
+        {
+            try
+            {
+                return this.com.BuscarFechaServidor();
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException commEx)
+            {
+                throw new COMException(commEx.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException timeEx)
+            {
+                throw new COMException(timeEx.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+    
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            try
+            {
+                this.com.ActualizarSalidas(pStCodProg);
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException commEx)
+            {
+                throw new COMException(commEx.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException timeEx)
+            {
+                throw new COMException(timeEx.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                object[] pPrograma = (object[])pArrPrograma;
+
+                object[] pathStlArr;
+                this.com.BuscarPathProgramaArreglo(pPrograma, pStParams, pStTipUsua, pStCodUsua, out pathStlArr);
+                pDataOUT = pathStlArr;
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException commEx)
+            {
+                throw new COMException(commEx.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException timeEx)
+            {
+                throw new COMException(timeEx.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+            try
+            {
+                object[] pStCodTra = (object[])pDataIN;
+                int result = this.com.GenerarRMT(pStCodTra);
+                return result;
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException commEx)
+            {
+                throw new COMException(commEx.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException timeEx)
+            {
+                throw new COMException(timeEx.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                object[] pStCodTra = (object[])pDataIN;
+                this.com.AsignaEmpresa(pStCodTra);
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException commEx)
+            {
+                throw new COMException(commEx.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException timeEx)
+            {
+                throw new COMException(timeEx.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Ejecuta una sentencia sql
+        /// </summary>
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            try
+            {
+                object[] pSql = (object[])pDataIN;
+                object[] pResult;
+                int result = this.com.EjecutarSQL(pSql, out pResult, out pStError);
+                pDataOUT = pResult;
+                return result;
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                object[] pSql = (object[])pDataIN;
+                object[] pResult;
+                int result = this.com.EjecutarSQL(pSql, out pResult, out pStError);
+                pDataOUT = pResult;
+                return result;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                object[] pSql = (object[])pDataIN;
+                object[] pResult;
+                int result = this.com.EjecutarSQL(pSql, out pResult, out pStError);
+                pDataOUT = pResult;
+                return result;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public int DiviPol(object pDataIn, out object pDataOut, out string pStError)
+        {
+            try
+            {
+                object[] pSql = (object[])pDataIn;
+                object[] pResult;
+                int result = this.com.DiviPol(pSql, out pResult, out pStError);
+                pDataOut = pResult;
+                return result;
+            }
+            catch (FaultException wcfEx)
+            {
+                throw new COMException(wcfEx.Message);
+            }
+            catch (CommunicationException commEx)
+            {
+                throw new COMException(commEx.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException timeEx)
+            {
+                throw new COMException(timeEx.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (this.com != null)
+            {
+                // The channel returned by the wrapper is expected to implement IClientChannel. A
+                // faulted channel has to be aborted, because Close on a faulted channel throws.
+                IClientChannel channel = (IClientChannel)this.com;
+                if (channel.State == CommunicationState.Faulted)
+                {
+                    channel.Abort();
+                }
+                else
+                {
+                    channel.Close();
+                }
+            }
+        }
+        #endregion
+    }
+}
