@@ -145,6 +145,7 @@ namespace KBpGapprBD.Tests
         public void AfterARestartRetriedCallsLogInAgainAndOthersReportInactivity()
         {
             KBpGappr retried = Connect();
+            KBpGappr reader = Connect();
             KBpGappr reported = Connect();
             host.Abort();
             host = AppServer.Open(Port, new string[0]);
@@ -155,6 +156,10 @@ namespace KBpGapprBD.Tests
             Assert.Equal(0, retried.EjecutarSQL(new object[] { "select 2" }, out dataOut, out error));
             Assert.Equal(new object[] { "select 2" }, dataOut);
             Assert.Contains("ProgramLogin(ana, secreto)", Log.ToString());
+            int recs;
+            object param = "", owner = "";
+            reader.AS_GetRecords("clientes", 0, out recs, 0, "", ref param, ref owner);
+            Assert.Equal(2, Log.ToString().Split(new[] { "ProgramLogin(ana, secreto)" }, StringSplitOptions.None).Length - 1);
 
             COMException lost = Assert.Throws<COMException>(() => reported.Generic(new object[] { 1 }, out dataOut));
             Assert.EndsWith(Inactivity, lost.Message);
