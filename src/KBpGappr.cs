@@ -100,19 +100,14 @@ namespace KBpGapprBD
             {
                 throw new COMException(wcfEx.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException commEx)
             {
-                // On a lost connection the update is resent after logging in again. If the first
-                // attempt reached the server before failing, the delta may be applied twice.
-                InicializaServer();
-                object response = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return response == null ? DBNull.Value : response;
+                // Not resent: the server may have applied the delta before the connection was lost.
+                throw new COMException(commEx.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException timeEx)
             {
-                InicializaServer();
-                object response = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return response == null ? DBNull.Value : response;
+                throw new COMException(timeEx.GetType().FullName + Message);
             }
             catch (Exception ex)
             {

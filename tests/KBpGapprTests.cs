@@ -16,7 +16,7 @@ namespace KBpGapprBD.Tests
     public class KBpGapprTests : IDisposable
     {
         const string Inactivity = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
-        static readonly StringWriter Log = new StringWriter();
+        static readonly ServerLog Log = new ServerLog();
         static readonly int Port = FreePort();
         ServiceHost host;
 
@@ -29,6 +29,25 @@ namespace KBpGapprBD.Tests
         public void Dispose()
         {
             host.Abort();
+        }
+
+        /// <summary>
+        /// What the server prints. The session of the call whose line starts with DropAfter is cut
+        /// once that call has run, as a lost connection would.
+        /// </summary>
+        class ServerLog : StringWriter
+        {
+            public string DropAfter;
+
+            public override void WriteLine(string value)
+            {
+                base.WriteLine(value);
+                if (DropAfter != null && value.StartsWith(DropAfter))
+                {
+                    DropAfter = null;
+                    OperationContext.Current.Channel.Abort();
+                }
+            }
         }
 
         static int FreePort()
@@ -103,6 +122,11 @@ namespace KBpGapprBD.Tests
                 object execParams = new object[] { "a", 3 };
                 server.AS_Execute("clientes", "actualizar", ref execParams, ref owner);
                 Assert.Equal(new object[] { "actualizar", new object[] { "a", 3 } }, server.AS_GetParams("clientes", ref owner));
+
+                Log.DropAfter = "AS_ApplyUpdates(pedidos";
+                COMException lost = Assert.Throws<COMException>(() => server.AS_ApplyUpdates("pedidos", new object[] { new object[] { 1 } }, 0, out errors, ref owner));
+                Assert.EndsWith(Inactivity, lost.Message);
+                Assert.Single((object[])server.AS_GetRecords("pedidos", -1, out recs, 0, "", ref param, ref owner));
             }
         }
 
