@@ -57,9 +57,9 @@ namespace KBpGapprBD
             // channel starts a new session on a session-required contract. ProgramLogin itself
             // overwrites g_data_out and g_Txterror here.
             int resp = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
-            // A result of 1 is treated as a failed login and surfaced with the server's error
-            // text. Any other value, including the 0 that ProgramLogin returns after a
-            // communication or timeout failure, lets the caller go on to retry.
+            // A result of 1, which ProgramLogin also returns after a communication or timeout
+            // failure, is treated as a failed login and surfaced with the error text. Any other
+            // value lets the caller go on to retry.
             if (resp == 1) { throw new COMException(g_Txterror); }
         }
 
@@ -324,18 +324,17 @@ namespace KBpGapprBD
             }
             catch (CommunicationException commEx)
             {
-                // Communication and timeout failures do not throw here. They return 0 with the
-                // exception text, which InicializaServer reads as success, because it only rejects
-                // 1.
+                // Communication and timeout failures do not throw here. They return 1, a failed
+                // login, with the exception text.
                 p_data_out = 0;
                 p_txtError = commEx.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException timeEx)
             {
                 p_data_out = 0;
                 p_txtError = timeEx.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
