@@ -69,8 +69,9 @@ namespace KBpGapprBD
             // supplying them again.
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel reference without closing the previous one. Every later call,
-            // including retries, goes through this field.
+            // Aborts the previous channel, which may be broken, before replacing it. Every later
+            // call, including retries, goes through this field.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<KBpGapprBD.ServiceReference.IKBpGapprWCF>(valueA, valueB).Channel;
         }
 
