@@ -15,7 +15,7 @@ namespace KBpGapprBD
         /// <summary>
         /// Must be called first, because it creates the channel every other member uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string service);
 
         /// <summary>
         /// Returns 1 when the login fails. The session established here is what the other calls

@@ -28,9 +28,9 @@ namespace KBpGapprBD
 
         string g_Txterror;
 
-        string g_valueA;
+        string g_host;
 
-        string g_valueB;
+        string g_service;
 
         /// <summary>
         /// Appended to the exception type name in the COM error when a call is not retried; the
@@ -52,7 +52,7 @@ namespace KBpGapprBD
         {
             // Rebuilds the channel from the last values stored by Set_Appserver, so Set_Appserver
             // must have run at least once before any retry path is reached.
-            this.Set_Appserver(g_valueA,g_valueB);
+            this.Set_Appserver(g_host,g_service);
             // Logs in again with the input saved by the last ProgramLogin call, because a new
             // channel starts a new session on a session-required contract. ProgramLogin itself
             // overwrites g_data_out and g_Txterror here.
@@ -63,16 +63,16 @@ namespace KBpGapprBD
             if (resp == 1) { throw new COMException(g_Txterror); }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string service)
         {
             // Kept so InicializaServer can rebuild the channel after a failure without the caller
             // supplying them again.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_service = service;
             // Aborts the previous channel, which may be broken, before replacing it. Every later
             // call, including retries, goes through this field.
             if (com != null) ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<KBpGapprBD.ServiceReference.IKBpGapprWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<KBpGapprBD.ServiceReference.IKBpGapprWCF>(host, service).Channel;
         }
 
         /// <summary>
