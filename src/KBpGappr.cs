@@ -36,7 +36,7 @@ namespace KBpGapprBD
         /// Appended to the exception type name in the COM error when a call is not retried; the
         /// exact wording reaches the desktop application unchanged.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KBpGappr()
 
@@ -104,11 +104,11 @@ namespace KBpGapprBD
             catch (CommunicationException commEx)
             {
                 // Not resent: the server may have applied the delta before the connection was lost.
-                throw new COMException(commEx.GetType().FullName + Message);
+                throw new COMException(commEx.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException timeEx)
             {
-                throw new COMException(timeEx.GetType().FullName + Message);
+                throw new COMException(timeEx.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -191,7 +191,7 @@ namespace KBpGapprBD
             }
             catch (TimeoutException timeEx)
             {
-                throw new COMException(timeEx.GetType().FullName + Message);
+                throw new COMException(timeEx.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -216,7 +216,7 @@ namespace KBpGapprBD
             }
             catch (TimeoutException timeEx)
             {
-                throw new COMException(timeEx.GetType().FullName + Message);
+                throw new COMException(timeEx.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -241,7 +241,7 @@ namespace KBpGapprBD
             }
             catch (TimeoutException timeEx)
             {
-                throw new COMException(timeEx.GetType().FullName + Message);
+                throw new COMException(timeEx.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -266,7 +266,7 @@ namespace KBpGapprBD
             }
             catch (TimeoutException timeEx)
             {
-                throw new COMException(timeEx.GetType().FullName + Message);
+                throw new COMException(timeEx.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -290,7 +290,7 @@ namespace KBpGapprBD
             }
             catch (TimeoutException timeEx)
             {
-                throw new COMException(timeEx.GetType().FullName + Message);
+                throw new COMException(timeEx.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -364,11 +364,11 @@ namespace KBpGapprBD
             }
             catch (CommunicationException commEx)
             {
-                throw new COMException(commEx.GetType().FullName + Message);
+                throw new COMException(commEx.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException timeEx)
             {
-                throw new COMException(timeEx.GetType().FullName + Message);
+                throw new COMException(timeEx.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -388,11 +388,11 @@ namespace KBpGapprBD
             }
             catch (CommunicationException commEx)
             {
-                throw new COMException(commEx.GetType().FullName + "  " + Message);
+                throw new COMException(commEx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException timeEx)
             {
-                throw new COMException(timeEx.GetType().FullName + "  " + Message);
+                throw new COMException(timeEx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -412,11 +412,11 @@ namespace KBpGapprBD
             }
             catch (CommunicationException commEx)
             {
-                throw new COMException(commEx.GetType().FullName + "  " + Message);
+                throw new COMException(commEx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException timeEx)
             {
-                throw new COMException(timeEx.GetType().FullName + "  " + Message);
+                throw new COMException(timeEx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -440,11 +440,11 @@ namespace KBpGapprBD
             }
             catch (CommunicationException commEx)
             {
-                throw new COMException(commEx.GetType().FullName + "  " + Message);
+                throw new COMException(commEx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException timeEx)
             {
-                throw new COMException(timeEx.GetType().FullName + "  " + Message);
+                throw new COMException(timeEx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -466,11 +466,11 @@ namespace KBpGapprBD
             }
             catch (CommunicationException commEx)
             {
-                throw new COMException(commEx.GetType().FullName + "  " + Message);
+                throw new COMException(commEx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException timeEx)
             {
-                throw new COMException(timeEx.GetType().FullName + "  " + Message);
+                throw new COMException(timeEx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -491,11 +491,11 @@ namespace KBpGapprBD
             }
             catch (CommunicationException commEx)
             {
-                throw new COMException(commEx.GetType().FullName + "  " + Message);
+                throw new COMException(commEx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException timeEx)
             {
-                throw new COMException(timeEx.GetType().FullName + "  " + Message);
+                throw new COMException(timeEx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -560,11 +560,11 @@ namespace KBpGapprBD
             }
             catch (CommunicationException commEx)
             {
-                throw new COMException(commEx.GetType().FullName + "  " + Message);
+                throw new COMException(commEx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException timeEx)
             {
-                throw new COMException(timeEx.GetType().FullName + "  " + Message);
+                throw new COMException(timeEx.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
