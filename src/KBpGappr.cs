@@ -126,7 +126,7 @@ namespace KBpGapprBD
             object[] parametrosAPasar;
             // The service takes an array. A single value, including the empty string that replaced
             // DBNull, is wrapped as one element; for example, 5 becomes { 5 }.
-            if (Params is object[] && Params is DBNull == false)
+            if (Params is object[])
             {
                 parametrosAPasar = (object[])Params;
             }
