@@ -457,8 +457,7 @@ namespace KBpGapprBD
             try
             {
                 object[] pStCodTra = (object[])pDataIN;
-                int result = this.com.GenerarRMT(pStCodTra);
-                return result;
+                return this.com.GenerarRMT(pStCodTra);
             }
             catch (FaultException wcfEx)
             {
